@@ -6,6 +6,6 @@ namespace VentityAPI
     public interface IVentitySingle
     {
         int LoadModel(int sessionID, string modelfilepath);
-        int RunModel(int sessionID);
+        int RunModel(int sessionID, string[] parameters);
     }
 }
