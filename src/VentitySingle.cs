@@ -10,6 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using VentityImpl;
 using VE_Primitives;
@@ -28,18 +29,26 @@ namespace VentityAPI
         /// </summary>
         public ModelDocument MyModelDocument;
 
+        private const string ResultExtension = ".result";
+
+        private int _lastSessionId;
+
         public int StartNewSession()
         {
-            return 0;
+            ModelSession session = new ModelSession { ID = ++this._lastSessionId };
+            this._sessions.Add(session.ID, session);
+            return session.ID;
         }
 
         public void EndSession(int sessionId)
         {
+            this._sessions.Remove(sessionId);
         }
 
         private ModelSession GetSession(int sessionId)
         {
-            return null;
+            this._sessions.TryGetValue(sessionId, out ModelSession session);
+            return session;
         }
 
         private string _lastError;
@@ -67,6 +76,13 @@ namespace VentityAPI
             if (m != null)
             {
                 MyModelDocument = m;
+                ModelSession session = this.GetSession(sessionid);
+                if (session != null)
+                {
+                    session.ModelFullPath = Path.GetFullPath(modelPathName);
+                    session.ModelName = Path.GetFileNameWithoutExtension(modelPathName);
+                    session.ModelDir = Path.GetDirectoryName(session.ModelFullPath);
+                }
                 return 1;
             }
             return 0;
@@ -333,9 +349,16 @@ namespace VentityAPI
             }
         }
 
+        /// <summary>
+        /// Returns the sorted names of the result files in the model's directory, or null for an
+        /// unknown session or one with no model loaded.
+        /// </summary>
         public string[] GetResultNames(int sessionid)
         {
-            return null;
+            ModelSession thisSession = this.GetSession(sessionid);
+            if (thisSession?.ModelDir == null)
+                return null;
+            return Directory.GetFiles(thisSession.ModelDir, "*" + ResultExtension).Select(Path.GetFileNameWithoutExtension).OrderBy(n => n, StringComparer.Ordinal).ToArray();
         }
 
         /// <summary>
@@ -407,7 +430,12 @@ namespace VentityAPI
         private ScenarioResult GetResult(int sessionid, string resultname)
         {
             ModelSession thisSession = this.GetSession(sessionid);
-            return null;
+            if (thisSession?.ModelDir == null)
+                return null;
+            string path = Path.Combine(thisSession.ModelDir, resultname + ResultExtension);
+            if (!File.Exists(path))
+                return null;
+            return ScenarioResultSerializer.LoadFromFileBinary(path);
         }
     }
 }
