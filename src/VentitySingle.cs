@@ -245,8 +245,7 @@ namespace VentityAPI
             }
             catch (Exception)
             {
-                // Unlike the other queries, an exception here leaves _lastError unchanged, so
-                // GetLastError may still show an older message.
+                this._lastError = "Exception during GetEntityNamesForEntityType";
                 return null;
             }
         }

@@ -103,6 +103,9 @@ public class VentitySingleTests : IDisposable
         Assert.Equal(new[] { "Speed", "Fuel", "Load" }, this._api.GetVariableNamesForEntityType(this._id, "Base", "Car"));
         Assert.Null(this._api.GetEntityNamesForEntityType(this._id, "Base", "Bus"));
         Assert.Equal("Could not get entity type: Bus for session " + this._id, this._api.GetLastError());
+        ScenarioResultSerializer.SaveToFileBinary(new ScenarioResult(), Path.Combine(this._dir, "Empty.result"), true);
+        Assert.Null(this._api.GetEntityNamesForEntityType(this._id, "Empty", "Car"));
+        Assert.Equal("Exception during GetEntityNamesForEntityType", this._api.GetLastError());
     }
 
     [Fact]
